@@ -67,6 +67,7 @@ internal static class ColorLabPanel
         grid.AddThemeConstantOverride("h_separation", 24);
         grid.AddThemeConstantOverride("v_separation", 3);
         // One row per entry in Palette.Items, in that order, two rows per grid line.
+        System.Action refreshSlots = null;
         foreach (var (field, label) in Palette.Items)
         {
             var row = new HBoxContainer();
@@ -93,6 +94,7 @@ internal static class ColorLabPanel
                 hex.Text = Hex(c);
                 if (swatches.TryGetValue(captured, out var sw)) sw.Color = c;
             };
+            refreshSlots += () => { btn.Color = Palette.GetColor(captured); hex.Text = Hex(btn.Color); };
 
             row.AddChild(btn);
             row.AddChild(hex);
@@ -127,8 +129,8 @@ internal static class ColorLabPanel
             // holds the new instance rather than the old one.
             Palette.LoadDefaults();
             Palette.Register(ctx);
-            // Only the preview swatches are refreshed; the picker buttons and hex labels still
-            // show the pre-reset colors until the panel is rebuilt.
+            // The preview swatches, picker buttons and hex labels all show the defaults again.
+            refreshSlots();
             foreach (var f in keyFields)
                 if (swatches.TryGetValue(f, out var sw)) sw.Color = Palette.GetColor(f);
             hint.Text = "已恢复默认翡翠配色，点「应用」生效。";

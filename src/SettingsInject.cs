@@ -81,8 +81,8 @@ internal static class SettingsInject
 
             if (existing != null) return; // 已经有了
 
-            // Built without the page, so the panel's Apply step never refreshes this page's theme.
-            var section = ColorLabPanel.Build(_ctx);
+            // The page is handed on so that the panel's Apply step refreshes this page's theme.
+            var section = ColorLabPanel.Build(_ctx, page);
             section.Name = SectionNode;
 
             // 紧跟在下拉框所在行下面。
