@@ -84,17 +84,15 @@ internal static class ColorLabPanel
             var hex = new Label { Text = Hex(Palette.GetColor(field)), CustomMinimumSize = new Vector2(86f, 0f) };
             hex.AddThemeFontSizeOverride("font_size", 11);
 
-            // The field is copied to a local so the handler keeps its own field name.
-            string captured = field;
             // Editing only updates Palette.Current, the hex label and any matching swatch; the
             // game theme is not touched until Apply is pressed.
             btn.ColorChanged += (c) =>
             {
-                Palette.SetColor(captured, c);
+                Palette.SetColor(field, c);
                 hex.Text = Hex(c);
-                if (swatches.TryGetValue(captured, out var sw)) sw.Color = c;
+                if (swatches.TryGetValue(field, out var sw)) sw.Color = c;
             };
-            refreshSlots += () => { btn.Color = Palette.GetColor(captured); hex.Text = Hex(btn.Color); };
+            refreshSlots += () => { btn.Color = Palette.GetColor(field); hex.Text = Hex(btn.Color); };
 
             row.AddChild(btn);
             row.AddChild(hex);
