@@ -111,7 +111,7 @@ internal static class ColorLabPanel
             Palette.Apply(ctx);
             // 手动再刷一次页面主题，颜色立刻更新。
             if (page != null && GodotObject.IsInstanceValid(page))
-                page.Theme = SiteDirector.UI.SiteTheme.Create();
+                page.Theme = SiteTheme.Create();
             hint.Text = "已应用「mod:自定义」，颜色已刷新。";
         }));
 

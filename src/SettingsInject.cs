@@ -69,7 +69,7 @@ internal static class SettingsInject
 
             var existing = host.GetNodeOrNull<Control>(SectionNode);
             bool shouldShow = string.Equals(
-                SiteDirector.UI.GameSettings.UiTheme, "mod:" + Palette.ThemeId,
+                GameSettings.UiTheme, "mod:" + Palette.ThemeId,
                 StringComparison.OrdinalIgnoreCase);
 
             // When the custom theme isn't active, any existing section is removed.
